@@ -13,11 +13,12 @@ namespace Galmenix.AppearanceOffsets
             get => _offsetStruct;
             set
             {
-                if(player == Player._mainPlayer) BoneAdjuster.OnOffsetsChanged.Invoke();
                 _offsetStruct = value;
+                if(player == Player._mainPlayer) BoneAdjuster.OnOffsetsChanged.Invoke();
             }
         }
         public BodyOffsetStruct _offsetStruct = HelperFunctions.DefaultOffsetStruct();
+        public bool isFound => player != null;
         private string id;
         public string name;
         public Vector3 boobPVelocity    = Vector3.zero;

@@ -177,6 +177,9 @@ namespace Galmenix.AppearanceOffsets
                 new ConfigDescription("The button that will open the Offset Menu")
             );
 
+            // Offsets live in <config>/AppearanceOffsets/, one file per save slot.
+            offsetProfile = new OffsetProfileManager(Paths.ConfigPath);
+
             // EasySettings entries are added from its OnInitialized event rather than immediately,
             // because its settings UI has to exist before a header, toggle or key button can be
             // attached.
@@ -268,6 +271,14 @@ namespace Galmenix.AppearanceOffsets
                 if((Player._mainPlayer._inChat || SettingsManager._current._isOpen || HostConsole._current._isOpen || (TabMenu._current._isOpen && openOffsetWindow)) && openOffsetWindow)
                 {
                     openOffsetWindow = false;
+                }
+
+                if (Input.GetKeyDown(KeyCode.Semicolon)) // Just for debugging purposes, prints all "booty" offsets
+                {
+                    foreach (PlayerOffsets p in Players)
+                    {
+                        Log.LogInfo($"{p.name} Butt Pos: {p.OffsetStruct.buttPositionOffset}");
+                    }
                 }
 
                 // Cleans list of null players
