@@ -13,7 +13,8 @@ namespace Galmenix.AppearanceOffsets.Tests
     /// <summary>
     /// Runs each test in a load context of its own, as a fresh start of the game: the plugin's
     /// statics (Mod.Instance, the soft dependency checks, Harmony's patch, OnOffsetsChanged), the
-    /// engine's and the game's are new for it.
+    /// engine's and the game's are new for it. xunit and Harmony are shared: Harmony's generated
+    /// code only works from the default context.
     /// </summary>
     internal sealed class Sandbox : AssemblyLoadContext
     {
@@ -22,7 +23,8 @@ namespace Galmenix.AppearanceOffsets.Tests
         protected override Assembly Load(AssemblyName name)
         {
             string path = Path.Combine(folder, name.Name + ".dll");
-            return name.Name.StartsWith("xunit") || !File.Exists(path) ? null : LoadFromAssemblyPath(path);
+            bool shared = name.Name.StartsWith("xunit") || name.Name == "0Harmony";
+            return shared || !File.Exists(path) ? null : LoadFromAssemblyPath(path);
         }
 
         /// <summary>
