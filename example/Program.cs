@@ -9,6 +9,7 @@ using System.Linq;
 using BepInEx;
 using BepInEx.Bootstrap;
 using CodeTalker.Networking;
+using CodeTalker.Packets;
 using Galmenix.AppearanceOffsets;
 using Galmenix.AppearanceOffsets.SoftDependencies;
 using UnityEngine;
@@ -70,6 +71,8 @@ while ((line = Console.ReadLine()) != null)
             case "settings": SettingsManager._current._isOpen = words[1] == "open"; Frames(1); break;
             case "console": HostConsole._current._isOpen = words[1] == "open"; Frames(1); break;
             case "tab": TabMenu._current._isOpen = words[1] == "open"; Frames(1); break;
+            case "offsets": Arrive(ulong.Parse(words[1]), Offsets(words[2], words[3], words.Skip(4).Select(float.Parse).ToArray())); Frames(1); break;
+            case "ping": Arrive(ulong.Parse(words[1]), new StringPacket(words[2])); Frames(1); break;
             default: Console.WriteLine("unknown line; see the README"); break;
         }
     }
@@ -108,6 +111,18 @@ static void PrintBones(Player player)
     {
         Console.WriteLine($"{root.name}: position {Format(root.localPosition)} scale {Format(root.localScale)}");
     }
+}
+
+// A packet arrives from another player's client.
+static void Arrive(ulong sender, BinaryPacketBase packet) => CodeTalkerNetwork.Receive(sender, packet.PacketSignature, packet.Serialize());
+
+// Offsets under a name with one field (boobPosition, ..., tailScale) set, the rest zero.
+static OffsetPacket Offsets(string name, string field, float[] value)
+{
+    object offsets = HelperFunctions.DefaultOffsetStruct();
+    typeof(BodyOffsetStruct).GetField("name").SetValue(offsets, name);
+    typeof(BodyOffsetStruct).GetField(field + "Offset").SetValue(offsets, new Vector3(value[0], value[1], value[2]));
+    return new OffsetPacket((BodyOffsetStruct)offsets);
 }
 
 static string Format(Vector3 v) => $"({v.x:0.####}, {v.y:0.####}, {v.z:0.####})";

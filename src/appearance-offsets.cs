@@ -791,14 +791,17 @@ namespace Galmenix.AppearanceOffsets
             if(GUILayout.Button("Reset", applyButtonStyle))
             {
                 // Reset follows the same split as editing: through the property when
-                // auto-applying, otherwise into the field until Apply is pressed.
+                // auto-applying, otherwise into the field until Apply is pressed. The name stays the
+                // local nickname, which receivers match an OffsetPacket by.
+                var defaultStruct = HelperFunctions.DefaultOffsetStruct();
+                defaultStruct.name = oStruct.name;
                 if(AutoApply.Value)
                 {
-                    Players[0].OffsetStruct = HelperFunctions.DefaultOffsetStruct();
+                    Players[0].OffsetStruct = defaultStruct;
                 }
                 else
                 {
-                    Players[0]._offsetStruct = HelperFunctions.DefaultOffsetStruct();
+                    Players[0]._offsetStruct = defaultStruct;
                 }
             } 
         }

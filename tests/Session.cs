@@ -4,6 +4,7 @@ using System.IO;
 using BepInEx;
 using BepInEx.Bootstrap;
 using CodeTalker.Networking;
+using CodeTalker.Packets;
 using Galmenix.AppearanceOffsets.SoftDependencies;
 using UnityEngine;
 using Xunit;
@@ -88,6 +89,19 @@ namespace Galmenix.AppearanceOffsets.Tests
         {
             GUI.Type(field, text);
             Frames(1);
+        }
+
+        public static void Arrive(string sender, BinaryPacketBase packet)
+        {
+            CodeTalkerNetwork.Receive(ulong.Parse(sender), packet.PacketSignature, packet.Serialize());
+        }
+
+        public static OffsetPacket Packet(string name, Vector3 buttPosition)
+        {
+            BodyOffsetStruct offsets = HelperFunctions.DefaultOffsetStruct();
+            offsets.name = name;
+            offsets.buttPositionOffset = buttPosition;
+            return new OffsetPacket(offsets);
         }
 
         public static void Near(Vector3 expected, Vector3 actual)

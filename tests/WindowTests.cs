@@ -151,8 +151,11 @@ namespace Galmenix.AppearanceOffsets.Tests
             Session.Near(new Vector3(0.5f, 0f, 0f), Session.Saved(s.OffsetsFile(0)).boobScaleOffset);
             s.Type(4, "0.25");
             Session.Near(new Vector3(0.25f, 0f, 0f), Session.Saved(s.OffsetsFile(0)).boobScaleOffset);
+            Assert.Equal(3, s.Sent.Count);
             s.Click("Reset");
             Assert.False(HelperFunctions.OffsetStructChanged(HelperFunctions.DefaultOffsetStruct(), Session.Saved(s.OffsetsFile(0))));
+            Assert.Equal("Ayla", s.Sent[3].name);
+            Assert.Equal(Vector3.zero, s.Sent[3].boobScaleOffset);
         }
     }
 }
