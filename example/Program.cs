@@ -68,7 +68,10 @@ while ((line = Console.ReadLine()) != null)
             case "join": Game.Join(words[1], words[2], words.Length < 4 || words[3] != "notail", false); Frames(1); break;
             case "leave": UnityEngine.Object.Destroy(Find(words[1]).gameObject); Frames(1); break;
             case "chat": Player._mainPlayer._inChat = words[1] == "open"; Frames(1); break;
+            case "settings" when words[1] == "apply": EasySettings.Settings.OnApplySettings.Invoke(); Frames(1); break;
             case "settings": SettingsManager._current._isOpen = words[1] == "open"; Frames(1); break;
+            case "modtab": PrintModTab(); break;
+            case "set": EasySettings.Settings.ModTab.Change(string.Join(" ", words[1..^1]), words[^1]); Frames(1); break;
             case "console": HostConsole._current._isOpen = words[1] == "open"; Frames(1); break;
             case "tab": TabMenu._current._isOpen = words[1] == "open"; Frames(1); break;
             case "offsets": Arrive(ulong.Parse(words[1]), Offsets(words[2], words[3], words.Skip(4).Select(float.Parse).ToArray())); Frames(1); break;
@@ -100,6 +103,14 @@ static void PrintWindow()
 {
     Console.WriteLine(GUI.Drawn.Count == 0 ? "(the window is closed)" : string.Join(Environment.NewLine, GUI.Drawn));
     Console.WriteLine("camera unlocked: " + CameraFunction._current._unlockedCamera);
+}
+
+static void PrintModTab()
+{
+    foreach ((string label, BepInEx.Configuration.ConfigEntryBase entry) in EasySettings.Settings.ModTab.Entries)
+    {
+        Console.WriteLine(entry == null ? "== " + label + " ==" : label + ": " + entry.GetSerializedValue());
+    }
 }
 
 static void PrintBones(Player player)

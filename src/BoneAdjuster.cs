@@ -103,47 +103,47 @@ namespace Galmenix.AppearanceOffsets
         public static void AdjustBoobPosition(Vector3 targetPos, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.boobPositionOffset, targetPos, Mod.Instance.Players[0].boobPVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.boobPositionOffset, targetPos, Mod.Instance.Players[0].boobPVelocity, duration, SetBoobPosition));
         }
         public static void AdjustBoobScale(Vector3 targetScale, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.boobScaleOffset, targetScale, Mod.Instance.Players[0].boobSVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.boobScaleOffset, targetScale, Mod.Instance.Players[0].boobSVelocity, duration, SetBoobScale));
         }
         public static void AdjustButtPosition(Vector3 targetPos, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.buttPositionOffset, targetPos, Mod.Instance.Players[0].buttPVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.buttPositionOffset, targetPos, Mod.Instance.Players[0].buttPVelocity, duration, SetButtPosition));
         }
         public static void AdjustButtScale(Vector3 targetScale, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.buttScaleOffset, targetScale, Mod.Instance.Players[0].buttSVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.buttScaleOffset, targetScale, Mod.Instance.Players[0].buttSVelocity, duration, SetButtScale));
         }
         public static void AdjustBellyPosition(Vector3 targetPos, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.bellyPositionOffset, targetPos, Mod.Instance.Players[0].bellyPVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.bellyPositionOffset, targetPos, Mod.Instance.Players[0].bellyPVelocity, duration, SetBellyPosition));
         }
         public static void AdjustBellyScale(Vector3 targetScale, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.bellyScaleOffset, targetScale, Mod.Instance.Players[0].bellySVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.bellyScaleOffset, targetScale, Mod.Instance.Players[0].bellySVelocity, duration, SetBellyScale));
         }
         public static void AdjustTailPosition(Vector3 targetPos, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.tailPositionOffset, targetPos, Mod.Instance.Players[0].tailPVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.tailPositionOffset, targetPos, Mod.Instance.Players[0].tailPVelocity, duration, SetTailPosition));
         }
         public static void AdjustTailScale(Vector3 targetScale, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.tailScaleOffset, targetScale, Mod.Instance.Players[0].tailSVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0]._offsetStruct.tailScaleOffset, targetScale, Mod.Instance.Players[0].tailSVelocity, duration, SetTailScale));
         }
         public static void AdjustBaseTailScale(Vector3 targetScale, float duration)
         {
             if(Mod.Instance.Players.Count > 0)
-                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0].tailScale, targetScale, Mod.Instance.Players[0].tailSVelocity, duration));
+                Mod.Instance.StartCoroutine(Mod.AdjustOffset(0, Mod.Instance.Players[0].tailScale, targetScale, Mod.Instance.Players[0].tailSVelocity, duration, v => SetBaseTailScale(v)));
         }
         
         public static UnityEvent OnOffsetsChanged {get;} = new UnityEvent();

@@ -808,10 +808,11 @@ namespace Galmenix.AppearanceOffsets
 
         /// <summary>
         /// Each frame moves offset toward target with SmoothDamp, using duration as the smoothing
-        /// time, then yields until the next frame. It stops once the two are within 0.001 units, or
-        /// as soon as Players has no entry at index.
+        /// time, hands the value to set (the Set method of the offset being adjusted), then yields
+        /// until the next frame. It stops once the two are within 0.001 units, or as soon as
+        /// Players has no entry at index.
         /// </summary>
-        public static System.Collections.IEnumerator AdjustOffset(int index, UnityEngine.Vector3 offset, UnityEngine.Vector3 target, UnityEngine.Vector3 velocity, float duration)
+        public static System.Collections.IEnumerator AdjustOffset(int index, UnityEngine.Vector3 offset, UnityEngine.Vector3 target, UnityEngine.Vector3 velocity, float duration, Action<UnityEngine.Vector3> set)
         {
             do
             {
@@ -819,6 +820,7 @@ namespace Galmenix.AppearanceOffsets
                 // velocity is carried between iterations because SmoothDamp needs the previous
                 // velocity to ease smoothly.
                 offset = Vector3.SmoothDamp(offset, target, ref velocity, duration);
+                set(offset);
                 yield return null;
             } while(Vector3.Distance(offset, target) > 0.001f);
 
