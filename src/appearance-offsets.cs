@@ -791,8 +791,8 @@ namespace Galmenix.AppearanceOffsets
             if(GUILayout.Button("Reset", applyButtonStyle))
             {
                 // Reset follows the same split as editing: through the property when
-                // auto-applying, otherwise into the field until Apply is pressed. The name stays the
-                // local nickname, which receivers match an OffsetPacket by.
+                // auto-applying, otherwise into the field until Apply is pressed.
+                // The name stays the local nickname, which receivers match an OffsetPacket by.
                 var defaultStruct = HelperFunctions.DefaultOffsetStruct();
                 defaultStruct.name = oStruct.name;
                 if(AutoApply.Value)
@@ -808,9 +808,9 @@ namespace Galmenix.AppearanceOffsets
 
         /// <summary>
         /// Each frame moves offset toward target with SmoothDamp, using duration as the smoothing
-        /// time, hands the value to set (the Set method of the offset being adjusted), then yields
-        /// until the next frame. It stops once the two are within 0.001 units, or as soon as
-        /// Players has no entry at index.
+        /// time, then yields until the next frame. It stops once the two are within 0.001 units, or
+        /// as soon as Players has no entry at index.
+        /// Each frame's value is handed to set, the Set method of the offset being adjusted.
         /// </summary>
         public static System.Collections.IEnumerator AdjustOffset(int index, UnityEngine.Vector3 offset, UnityEngine.Vector3 target, UnityEngine.Vector3 velocity, float duration, Action<UnityEngine.Vector3> set)
         {

@@ -99,10 +99,7 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(string text, params GUILayoutOption[] options) => GUI.Draw(text);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GUI.Draw(text);
-
-        public static bool Button(string text, params GUILayoutOption[] options) => Button(text, GUI.skin.button, options);
 
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
@@ -168,7 +165,6 @@ namespace UnityEngine
 
     public enum FontStyle
     {
-        Normal,
         Bold
     }
 
@@ -187,6 +183,5 @@ namespace UnityEngine
     public static class Screen
     {
         public static int width => 1920;
-        public static int height => 1080;
     }
 }

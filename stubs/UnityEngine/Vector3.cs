@@ -66,9 +66,6 @@ namespace UnityEngine
 
     public struct Vector2
     {
-        public float x;
-        public float y;
-
         public static Vector2 zero => new Vector2();
     }
 }
