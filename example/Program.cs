@@ -81,7 +81,7 @@ while ((line = Console.ReadLine()) != null)
     }
     catch (Exception e)
     {
-        Console.WriteLine("! " + e.Message);
+        Console.WriteLine("! " + (e.InnerException ?? e).Message);
     }
 }
 

@@ -35,9 +35,8 @@ namespace Galmenix.AppearanceOffsets.Tests
             Assert.Contains("[Warning:GALMENIX.AppearanceOffsets] Could not load offset file properly", s.Log);
             Assert.Equal("Ayla", Session.Offsets.name);
             Assert.False(HelperFunctions.OffsetStructChanged(HelperFunctions.DefaultOffsetStruct(), Session.Offsets));
-            Assert.Equal(HelperFunctions.DefaultOffsetStruct().buttPositionOffset,
-                new OffsetProfileManager(s.Folder).LoadOffsets(7).buttPositionOffset);
             Assert.False(File.Exists(s.OffsetsFile(7)));
+            Assert.Equal(HelperFunctions.DefaultOffsetStruct(), Mod.Instance.offsetProfile.LoadOffsets(7));
         }
     }
 }
