@@ -411,7 +411,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobPositionOffset.x = float.Parse(oldBoobPX) != efBoobPX
                             ? GUILayout.HorizontalSlider(efBoobPX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobPositionOffset.x, -1, 1);
-                            if(oStruct.boobPositionOffset.x == float.NaN) oStruct.boobPositionOffset.x = 0;
+                            if(float.IsNaN(oStruct.boobPositionOffset.x)) oStruct.boobPositionOffset.x = 0;
                             // Storing the slider result as text makes the next frame treat it as
                             // unchanged, so only a new keystroke or drag alters the axis.
                             oldBoobPX = oStruct.boobPositionOffset.x.ToString();
@@ -427,7 +427,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobPositionOffset.y = float.Parse(oldBoobPY) != efBoobPY
                             ? GUILayout.HorizontalSlider(efBoobPY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobPositionOffset.y, -1, 1);
-                            if(oStruct.boobPositionOffset.y == float.NaN) oStruct.boobPositionOffset.y = 0;
+                            if(float.IsNaN(oStruct.boobPositionOffset.y)) oStruct.boobPositionOffset.y = 0;
                             oldBoobPY = oStruct.boobPositionOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -439,7 +439,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobPositionOffset.z = float.Parse(oldBoobPZ) != efBoobPZ
                             ? GUILayout.HorizontalSlider(efBoobPZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobPositionOffset.z, -1, 1);
-                            if(oStruct.boobPositionOffset.z == float.NaN) oStruct.boobPositionOffset.z = 0;
+                            if(float.IsNaN(oStruct.boobPositionOffset.z)) oStruct.boobPositionOffset.z = 0;
                             oldBoobPZ = oStruct.boobPositionOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -457,7 +457,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobScaleOffset.x = float.Parse(oldBoobSX) != efBoobSX
                             ? GUILayout.HorizontalSlider(efBoobSX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobScaleOffset.x, -1, 1);
-                            if(oStruct.boobScaleOffset.x == float.NaN) oStruct.boobScaleOffset.x = 0;
+                            if(float.IsNaN(oStruct.boobScaleOffset.x)) oStruct.boobScaleOffset.x = 0;
                             oldBoobSX = oStruct.boobScaleOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -471,7 +471,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobScaleOffset.y = float.Parse(oldBoobSY) != efBoobSY
                             ? GUILayout.HorizontalSlider(efBoobSY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobScaleOffset.y, -1, 1);
-                            if(oStruct.boobScaleOffset.y == float.NaN) oStruct.boobScaleOffset.y = 0;
+                            if(float.IsNaN(oStruct.boobScaleOffset.y)) oStruct.boobScaleOffset.y = 0;
                             oldBoobSY = oStruct.boobScaleOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -483,7 +483,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.boobScaleOffset.z = float.Parse(oldBoobSZ) != efBoobSZ
                             ? GUILayout.HorizontalSlider(efBoobSZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.boobScaleOffset.z, -1, 1);
-                            if(oStruct.boobScaleOffset.z == float.NaN) oStruct.boobScaleOffset.z = 0;
+                            if(float.IsNaN(oStruct.boobScaleOffset.z)) oStruct.boobScaleOffset.z = 0;
                             oldBoobSZ = oStruct.boobScaleOffset.z.ToString();
                         GUILayout.EndHorizontal();
                         // The Space calls separate the sections vertically and do not change any
@@ -507,7 +507,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyPositionOffset.x = float.Parse(oldBellyPX) != efBellyPX
                             ? GUILayout.HorizontalSlider(efBellyPX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyPositionOffset.x, -1, 1);
-                            if(oStruct.bellyPositionOffset.x == float.NaN) oStruct.bellyPositionOffset.x = 0;
+                            if(float.IsNaN(oStruct.bellyPositionOffset.x)) oStruct.bellyPositionOffset.x = 0;
                             oldBellyPX = oStruct.bellyPositionOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -519,7 +519,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyPositionOffset.y = float.Parse(oldBellyPY) != efBellyPY
                             ? GUILayout.HorizontalSlider(efBellyPY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyPositionOffset.y, -1, 1);
-                            if(oStruct.bellyPositionOffset.y == float.NaN) oStruct.bellyPositionOffset.y = 0;
+                            if(float.IsNaN(oStruct.bellyPositionOffset.y)) oStruct.bellyPositionOffset.y = 0;
                             oldBellyPY = oStruct.bellyPositionOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -531,7 +531,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyPositionOffset.z = float.Parse(oldBellyPZ) != efBellyPZ
                             ? GUILayout.HorizontalSlider(efBellyPZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyPositionOffset.z, -1, 1);
-                            if(oStruct.bellyPositionOffset.z == float.NaN) oStruct.bellyPositionOffset.z = 0;
+                            if(float.IsNaN(oStruct.bellyPositionOffset.z)) oStruct.bellyPositionOffset.z = 0;
                             oldBellyPZ = oStruct.bellyPositionOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -549,7 +549,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyScaleOffset.x = float.Parse(oldBellySX) != efBellySX
                             ? GUILayout.HorizontalSlider(efBellySX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyScaleOffset.x, -1, 1);
-                            if(oStruct.bellyScaleOffset.x == float.NaN) oStruct.bellyScaleOffset.x = 0;
+                            if(float.IsNaN(oStruct.bellyScaleOffset.x)) oStruct.bellyScaleOffset.x = 0;
                             oldBellySX = oStruct.bellyScaleOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -561,7 +561,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyScaleOffset.y = float.Parse(oldBellySY) != efBellySY
                             ? GUILayout.HorizontalSlider(efBellySY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyScaleOffset.y, -1, 1);
-                            if(oStruct.bellyScaleOffset.y == float.NaN) oStruct.bellyScaleOffset.y = 0;
+                            if(float.IsNaN(oStruct.bellyScaleOffset.y)) oStruct.bellyScaleOffset.y = 0;
                             oldBellySY = oStruct.bellyScaleOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -573,7 +573,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.bellyScaleOffset.z = float.Parse(oldBellySZ) != efBellySZ
                             ? GUILayout.HorizontalSlider(efBellySZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.bellyScaleOffset.z, -1, 1);
-                            if(oStruct.bellyScaleOffset.z == float.NaN) oStruct.bellyScaleOffset.z = 0;
+                            if(float.IsNaN(oStruct.bellyScaleOffset.z)) oStruct.bellyScaleOffset.z = 0;
                             oldBellySZ = oStruct.bellyScaleOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -595,7 +595,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttPositionOffset.x = float.Parse(oldButtPX) != efButtPX
                             ? GUILayout.HorizontalSlider(efButtPX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttPositionOffset.x, -1, 1);
-                            if(oStruct.buttPositionOffset.x == float.NaN) oStruct.buttPositionOffset.x = 0;
+                            if(float.IsNaN(oStruct.buttPositionOffset.x)) oStruct.buttPositionOffset.x = 0;
                             oldButtPX = oStruct.buttPositionOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -607,7 +607,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttPositionOffset.y = float.Parse(oldButtPY) != efButtPY
                             ? GUILayout.HorizontalSlider(efButtPY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttPositionOffset.y, -1, 1);
-                            if(oStruct.buttPositionOffset.y == float.NaN) oStruct.buttPositionOffset.y = 0;
+                            if(float.IsNaN(oStruct.buttPositionOffset.y)) oStruct.buttPositionOffset.y = 0;
                             oldButtPY = oStruct.buttPositionOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -619,7 +619,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttPositionOffset.z = float.Parse(oldButtPZ) != efButtPZ
                             ? GUILayout.HorizontalSlider(efButtPZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttPositionOffset.z, -1, 1);
-                            if(oStruct.buttPositionOffset.z == float.NaN) oStruct.buttPositionOffset.z = 0;
+                            if(float.IsNaN(oStruct.buttPositionOffset.z)) oStruct.buttPositionOffset.z = 0;
                             oldButtPZ = oStruct.buttPositionOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -637,7 +637,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttScaleOffset.x = float.Parse(oldButtSX) != efButtSX
                             ? GUILayout.HorizontalSlider(efButtSX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttScaleOffset.x, -1, 1);
-                            if(oStruct.buttScaleOffset.x == float.NaN) oStruct.buttScaleOffset.x = 0;
+                            if(float.IsNaN(oStruct.buttScaleOffset.x)) oStruct.buttScaleOffset.x = 0;
                             oldButtSX = oStruct.buttScaleOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -649,7 +649,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttScaleOffset.y = float.Parse(oldButtSY) != efButtSY
                             ? GUILayout.HorizontalSlider(efButtSY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttScaleOffset.y, -1, 1);
-                            if(oStruct.buttScaleOffset.y == float.NaN) oStruct.buttScaleOffset.y = 0;
+                            if(float.IsNaN(oStruct.buttScaleOffset.y)) oStruct.buttScaleOffset.y = 0;
                             oldButtSY = oStruct.buttScaleOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -661,7 +661,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.buttScaleOffset.z = float.Parse(oldButtSZ) != efButtSZ
                             ? GUILayout.HorizontalSlider(efButtSZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.buttScaleOffset.z, -1, 1);
-                            if(oStruct.buttScaleOffset.z == float.NaN) oStruct.buttScaleOffset.z = 0;
+                            if(float.IsNaN(oStruct.buttScaleOffset.z)) oStruct.buttScaleOffset.z = 0;
                             oldButtSZ = oStruct.buttScaleOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -680,7 +680,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailPositionOffset.x = float.Parse(oldTailPX) != efTailPX
                             ? GUILayout.HorizontalSlider(efTailPX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailPositionOffset.x, -1, 1);
-                            if(oStruct.tailPositionOffset.x == float.NaN) oStruct.tailPositionOffset.x = 0;
+                            if(float.IsNaN(oStruct.tailPositionOffset.x)) oStruct.tailPositionOffset.x = 0;
                             oldTailPX = oStruct.tailPositionOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -692,7 +692,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailPositionOffset.y = float.Parse(oldTailPY) != efTailPY
                             ? GUILayout.HorizontalSlider(efTailPY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailPositionOffset.y, -1, 1);
-                            if(oStruct.tailPositionOffset.y == float.NaN) oStruct.tailPositionOffset.y = 0;
+                            if(float.IsNaN(oStruct.tailPositionOffset.y)) oStruct.tailPositionOffset.y = 0;
                             oldTailPY = oStruct.tailPositionOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -704,7 +704,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailPositionOffset.z = float.Parse(oldTailPZ) != efTailPZ
                             ? GUILayout.HorizontalSlider(efTailPZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailPositionOffset.z, -1, 1);
-                            if(oStruct.tailPositionOffset.z == float.NaN) oStruct.tailPositionOffset.z = 0;
+                            if(float.IsNaN(oStruct.tailPositionOffset.z)) oStruct.tailPositionOffset.z = 0;
                             oldTailPZ = oStruct.tailPositionOffset.z.ToString();
                         GUILayout.EndHorizontal();
 
@@ -721,7 +721,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailScaleOffset.x = float.Parse(oldTailSX) != efTailSX
                             ? GUILayout.HorizontalSlider(efTailSX, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailScaleOffset.x, -1, 1);
-                            if(oStruct.tailScaleOffset.x == float.NaN) oStruct.tailScaleOffset.x = 0;
+                            if(float.IsNaN(oStruct.tailScaleOffset.x)) oStruct.tailScaleOffset.x = 0;
                             oldTailSX = oStruct.tailScaleOffset.x.ToString();
                         GUILayout.EndHorizontal();
 
@@ -733,7 +733,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailScaleOffset.y = float.Parse(oldTailSY) != efTailSY
                             ? GUILayout.HorizontalSlider(efTailSY, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailScaleOffset.y, -1, 1);
-                            if(oStruct.tailScaleOffset.y == float.NaN) oStruct.tailScaleOffset.y = 0;
+                            if(float.IsNaN(oStruct.tailScaleOffset.y)) oStruct.tailScaleOffset.y = 0;
                             oldTailSY = oStruct.tailScaleOffset.y.ToString();
                         GUILayout.EndHorizontal();
 
@@ -745,7 +745,7 @@ namespace Galmenix.AppearanceOffsets
                             oStruct.tailScaleOffset.z = float.Parse(oldTailSZ) != efTailSZ
                             ? GUILayout.HorizontalSlider(efTailSZ, -1, 1)
                             : GUILayout.HorizontalSlider(oStruct.tailScaleOffset.z, -1, 1);
-                            if(oStruct.tailScaleOffset.z == float.NaN) oStruct.tailScaleOffset.z = 0;
+                            if(float.IsNaN(oStruct.tailScaleOffset.z)) oStruct.tailScaleOffset.z = 0;
                             oldTailSZ = oStruct.tailScaleOffset.z.ToString();
                         GUILayout.EndHorizontal();
 

@@ -105,6 +105,8 @@ namespace Galmenix.AppearanceOffsets.Tests
             Assert.Contains("X-Offset:  |1| <1>", GUI.Drawn);
             s.Type(1, "abc");
             Assert.Equal(0f, Session.Offsets.boobPositionOffset.x);
+            s.Type(2, "NaN");
+            Assert.Equal(0f, Session.Offsets.boobPositionOffset.y);
         }
 
         [Fact]
