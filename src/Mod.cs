@@ -363,8 +363,9 @@ namespace Galmenix.AppearanceOffsets
         /// <param name="target"> Target offset</param>
         /// <param name="velocity"> Velocity from current offset to target offset</param>
         /// <param name="duration">Specifies the duration until the offsets reach their peak. Smaller value results in faster transition. (Should be greater than 0)</param>
+        /// <param name="set">Takes each frame's value: the Set method of the offset being adjusted</param>
         /// <returns></returns>
-        public static IEnumerator AdjustOffset(int index, Vector3 offset, Vector3 target, Vector3 velocity, float duration)
+        public static IEnumerator AdjustOffset(int index, Vector3 offset, Vector3 target, Vector3 velocity, float duration, System.Action<Vector3> set)
         {
             do
             {
@@ -378,19 +379,21 @@ namespace Galmenix.AppearanceOffsets
                     target: target,
                     currentVelocity: ref velocity,
                     smoothTime: duration);
+                set(offset);
 
                 yield return null;
             }
             while (Vector3.Distance(offset, target) > 0.001f);
 
-            if (Instance.Players.Count <= index) offset = target;
+            if (Instance.Players.Count > index) set(target);
         }
 
         public static IEnumerator GetPlayerData(PlayerVisual pVisual)
         {
             yield return new WaitUntil(() => pVisual._raceModelObject != null);
 
-            Instance.Players.Add(new PlayerOffsets(pVisual._player));
+            // the local player's entry goes in at index 0, even when a remote model appeared first
+            Instance.Players.Insert(pVisual._player == Player._mainPlayer ? 0 : Instance.Players.Count, new PlayerOffsets(pVisual._player));
 
             if (pVisual._player == Player._mainPlayer)
             {

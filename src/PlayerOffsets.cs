@@ -138,7 +138,7 @@ namespace Galmenix.AppearanceOffsets
             }
             
 
-            if(prm._tailDisplays[prm.SetTailIndex].rootBone != null && hasTail == true)
+            if(hasTail == true && prm._tailDisplays[prm.SetTailIndex].rootBone != null)
             {
                 Transform tBone = prm._tailDisplays[prm.SetTailIndex].rootBone;
                 if(tailScaleO != Vector3.zero)

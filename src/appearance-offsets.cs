@@ -64,8 +64,8 @@ namespace Galmenix.AppearanceOffsets
 
         /// <summary>
         /// Offset entries for every tracked player. DrawOffsetWindow, SendPing and GetPlayerData
-        /// all read index 0 as the local player, so that entry must be added first. Update removes
-        /// any entry whose isFound is false.
+        /// all read index 0 as the local player, so GetPlayerData inserts that entry there. Update
+        /// removes any entry whose isFound is false.
         /// </summary>
         public  List<PlayerOffsets> Players { get; set; } = new List<PlayerOffsets>();
 
@@ -205,17 +205,7 @@ namespace Galmenix.AppearanceOffsets
             // is read and caches the result.
             if(SoftDependencies.CodeYapper.enabled)
             {
-                // Both packet types are routed to the same ReceivePacket method, which decides
-                // what to do by testing the runtime packet type.
-                CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener stringListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(SoftDependencies.CodeYapper.ReceivePacket);
-
-                SoftDependencies.CodeYapper.RegisterListener<StringPacket>(stringListener);
-
-                CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener offsetListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(SoftDependencies.CodeYapper.ReceivePacket);
-
-                // The generic argument tells CodeTalker which packet class to construct and
-                // deserialize for this listener.
-                SoftDependencies.CodeYapper.RegisterListener<OffsetPacket>(offsetListener);  
+                SoftDependencies.CodeYapper.RegisterListeners();
             }
             
             Log.LogInfo("Patching...");
@@ -265,12 +255,13 @@ namespace Galmenix.AppearanceOffsets
                     }
                 }
 
-                // Closes the window if chat, settings or the console opens afterwards. The
-                // tab-menu term is redundant with the trailing openOffsetWindow check but
-                // harmless.
+                // Closes the window, and locks the camera again, if chat, settings or the console
+                // opens afterwards. The tab-menu term is redundant with the trailing
+                // openOffsetWindow check but harmless.
                 if((Player._mainPlayer._inChat || SettingsManager._current._isOpen || HostConsole._current._isOpen || (TabMenu._current._isOpen && openOffsetWindow)) && openOffsetWindow)
                 {
                     openOffsetWindow = false;
+                    CameraFunction._current._unlockedCamera = false;
                 }
 
                 if (Input.GetKeyDown(KeyCode.Semicolon)) // Just for debugging purposes, prints all "booty" offsets
@@ -824,8 +815,8 @@ namespace Galmenix.AppearanceOffsets
                 yield return null;
             } while(Vector3.Distance(offset, target) > 0.001f);
 
-            // If the loop ended because the entry disappeared, offset snaps to target.
-            if(Instance.Players.Count <= index) offset = target;
+            // If the loop ended because the value came within 0.001 of target, it snaps to target.
+            if(Instance.Players.Count > index) set(target);
         }
 
         /// <summary>
@@ -839,7 +830,8 @@ namespace Galmenix.AppearanceOffsets
             // character model has been created.
             yield return new WaitUntil(() => pVisual._raceModelObject != null);
 
-            Instance.Players.Add(new PlayerOffsets(pVisual._player));
+            // The local player's entry goes in at index 0, even when a remote model appeared first.
+            Instance.Players.Insert(pVisual._player == Player._mainPlayer ? 0 : Instance.Players.Count, new PlayerOffsets(pVisual._player));
 
             // Only the local player loads from disk. Remote players get their offsets from
             // incoming OffsetPackets.
@@ -1070,8 +1062,18 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         {
             if(enabled)
             {
-                SendPacket(new OffsetPacket(Mod.Instance.Players[0].OffsetStruct));
+                SendOffsets(Mod.Instance.Players[0].OffsetStruct);
             }
+        }
+
+        /// <summary>
+        /// Builds the OffsetPacket for SendPing, so that SendPing names no CodeTalker type and
+        /// still runs when CodeTalker is missing.
+        /// </summary>
+        [MethodImpl(SoftDepend)]
+        public static void SendOffsets(BodyOffsetStruct oStruct)
+        {
+            SendPacket(new OffsetPacket(oStruct));
         }
 
         /// <summary>
@@ -1082,6 +1084,26 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         public static bool RegisterListener<T>(CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener listener) where T : CodeTalker.Packets.BinaryPacketBase, new()
         {
             return CodeTalker.Networking.CodeTalkerNetwork.RegisterListener<T>(listener);
+        }
+
+        /// <summary>
+        /// Called by Mod.Awake once enabled is true, so that Awake names no CodeTalker type and
+        /// still loads when CodeTalker is missing.
+        /// </summary>
+        [MethodImpl(SoftDepend)]
+        public static void RegisterListeners()
+        {
+            // Both packet types are routed to the same ReceivePacket method, which decides
+            // what to do by testing the runtime packet type.
+            CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener stringListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(ReceivePacket);
+
+            RegisterListener<StringPacket>(stringListener);
+
+            CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener offsetListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(ReceivePacket);
+
+            // The generic argument tells CodeTalker which packet class to construct and
+            // deserialize for this listener.
+            RegisterListener<OffsetPacket>(offsetListener);
         }
 
         /// <summary>
@@ -1172,7 +1194,7 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         }
 
         /// <summary>
-        /// Used by SendPing to wrap the local player's current offsets.
+        /// Used by SendOffsets, for SendPing, to wrap the local player's current offsets.
         /// </summary>
         public OffsetPacket(BodyOffsetStruct oStruct)
         {

@@ -89,9 +89,9 @@ namespace Galmenix.AppearanceOffsets.Tests
             s.Frames(60);
             for (int i = 0; i < offsets.Length; i++)
             {
-                Assert.True(Vector3.Distance(Target(i), offsets[i].get(Session.Offsets)) <= 0.001f, $"offset {i}");
+                Assert.Equal(Target(i), offsets[i].get(Session.Offsets));
             }
-            Assert.True(Vector3.Distance(new Vector3(1.5f, 1.5f, 1.5f), BoneAdjuster.GetBaseTailScale()) <= 0.001f);
+            Assert.Equal(new Vector3(1.5f, 1.5f, 1.5f), BoneAdjuster.GetBaseTailScale());
             Session.Near(offsets[0].get(Session.Saved(s.OffsetsFile(0))), Session.Offsets.boobPositionOffset);
         }
 

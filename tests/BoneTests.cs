@@ -57,6 +57,7 @@ namespace Galmenix.AppearanceOffsets.Tests
             o.tailPositionOffset = new Vector3(0f, 1f, 0f);
             entry._offsetStruct = o;
             Vector3 belly = Position(bren._pVisual._playerRaceModel._bellyDynamicBone[0]);
+            bren._pVisual._playerRaceModel.SetTailIndex = bren._pVisual._playerRaceModel._tailDisplays.Length;
             s.Frames(2);
             Assert.Single(Regex.Matches(s.Log, "Bren has no tail"));
             Session.Near(belly + new Vector3(0f, 0.01f, 0f), Position(bren._pVisual._playerRaceModel._bellyDynamicBone[0]));

@@ -28,6 +28,19 @@ namespace Galmenix.AppearanceOffsets.Tests
         }
 
         [Fact]
+        public void TheLocalEntryStaysFirstWhenARemoteModelAppearsBeforeIt()
+        {
+            if (Sandbox.Enter(this)) return;
+            Player bren = Game.Join("Bren", "76561198000000002", true, false);
+            var saved = HelperFunctions.DefaultOffsetStruct();
+            saved.buttScaleOffset = new Vector3(0.2f, 0f, -0.1f);
+            using var s = new Session(offsets: JsonUtility.ToJson(HelperFunctions.StructToOffsetFile(saved), true));
+            Assert.Same(s.Local, Session.Entry(0).player);
+            Session.Near(saved.buttScaleOffset, Session.Offsets.buttScaleOffset);
+            Assert.Equal(Vector3.zero, Mod.Instance.Players.Find(p => p.player == bren)._offsetStruct.buttScaleOffset);
+        }
+
+        [Fact]
         public void AMissingOrInvalidFileGivesTheDefaults()
         {
             if (Sandbox.Enter(this)) return;
