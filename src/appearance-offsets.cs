@@ -255,9 +255,9 @@ namespace Galmenix.AppearanceOffsets
                     }
                 }
 
-                // Closes the window, and locks the camera again, if chat, settings or the console
-                // opens afterwards. The tab-menu term is redundant with the trailing
-                // openOffsetWindow check but harmless.
+                // Closes the window if chat, settings or the console opens afterwards. The
+                // tab-menu term is redundant with the trailing openOffsetWindow check but
+                // harmless.
                 if((Player._mainPlayer._inChat || SettingsManager._current._isOpen || HostConsole._current._isOpen || (TabMenu._current._isOpen && openOffsetWindow)) && openOffsetWindow)
                 {
                     openOffsetWindow = false;
