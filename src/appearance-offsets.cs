@@ -277,7 +277,7 @@ namespace Galmenix.AppearanceOffsets
                 {
                     // Drops entries whose isFound is false. Because the local player is assumed to
                     // be at index 0, removing entries reorders what index 0 refers to.
-                    Players.RemoveAll(new Predicate<PlayerOffsets>(o => !o.isFound));
+                    Players.RemoveAll(o => !o.isFound);
                 }
             }
         }
@@ -1095,15 +1095,11 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         {
             // Both packet types are routed to the same ReceivePacket method, which decides
             // what to do by testing the runtime packet type.
-            CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener stringListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(ReceivePacket);
-
-            RegisterListener<StringPacket>(stringListener);
-
-            CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener offsetListener = new CodeTalker.Networking.CodeTalkerNetwork.BinaryPacketListener(ReceivePacket);
+            RegisterListener<StringPacket>(ReceivePacket);
 
             // The generic argument tells CodeTalker which packet class to construct and
             // deserialize for this listener.
-            RegisterListener<OffsetPacket>(offsetListener);
+            RegisterListener<OffsetPacket>(ReceivePacket);
         }
 
         /// <summary>
@@ -1159,8 +1155,7 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         public override byte[] Serialize()
         {
             // ASCII encoding likewise replaces non-ASCII characters with '?' before sending.
-            var data = System.Text.Encoding.ASCII.GetBytes(this.sData);
-            return data;
+            return System.Text.Encoding.ASCII.GetBytes(this.sData);
         }
 
         /// <summary>
