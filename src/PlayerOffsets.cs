@@ -39,9 +39,7 @@ namespace Galmenix.AppearanceOffsets
             player = newPlayer;
             id = newPlayer.Network_steamID;
             name = newPlayer.Network_nickname;
-            var tempStruct = _offsetStruct;
-            tempStruct.name = newPlayer.Network_nickname;
-            _offsetStruct = tempStruct;
+            _offsetStruct.name = newPlayer.Network_nickname;
             try
             {
                 tailPosition = newPlayer._pVisual._playerRaceModel._tailDisplays[newPlayer._pVisual._playerRaceModel.SetTailIndex].rootBone.localPosition;
