@@ -43,7 +43,7 @@ namespace Galmenix.AppearanceOffsets
 
             Log = BepInEx.Logging.Logger.CreateLogSource(modGUID);
 
-            Log.LogInfo((object)$"Now loading {modName}...");
+            Log.LogInfo($"Now loading {modName}...");
 
             AutoApply = Config.Bind(
                 "General",
@@ -61,15 +61,15 @@ namespace Galmenix.AppearanceOffsets
             // Registering EasySettings stuff
             if (SoftDependencies.EasySettingsCompatibility.enabled)
             {
-                SoftDependencies.EasySettingsCompatibility.OnInitialized.AddListener((UnityAction)(() =>
+                SoftDependencies.EasySettingsCompatibility.OnInitialized.AddListener(() =>
                 {
                     SoftDependencies.EasySettingsCompatibility.AddHeader(modName);
                     SoftDependencies.EasySettingsCompatibility.AddToggle("Auto Apply Offsets", AutoApply);
                     SoftDependencies.EasySettingsCompatibility.AddKeyButton("Offset Menu Hotkey", OffsetMenuHotKey);
-                }));
+                });
 
                 // Listen for the save button
-                SoftDependencies.EasySettingsCompatibility.OnApplySettings.AddListener((UnityAction)(() => { this.Config.Save(); }));
+                SoftDependencies.EasySettingsCompatibility.OnApplySettings.AddListener(() => { this.Config.Save(); });
             }
 
             // Registering CodeTalker stuff
@@ -79,9 +79,9 @@ namespace Galmenix.AppearanceOffsets
                 SoftDependencies.CodeYapper.RegisterListener<SoftDependencies.OffsetPacket>(SoftDependencies.CodeYapper.ReceivePacket);
             }
 
-            Log.LogInfo((object)"Patching...");
+            Log.LogInfo("Patching...");
             harmony.PatchAll();
-            Log.LogInfo((object)"Patched!");
+            Log.LogInfo("Patched!");
         }
 
         private static void OnConfigChanged(object sender, System.EventArgs e)
@@ -224,7 +224,7 @@ namespace Galmenix.AppearanceOffsets
             }
 
             offsetRect = new Rect(10, 10, Screen.width / 3.5f, Screen.height - 30);
-            GUI.Window(offsetId, offsetRect, new GUI.WindowFunction(DrawOffsetWindow), modName);
+            GUI.Window(offsetId, offsetRect, DrawOffsetWindow, modName);
         }
 
         // Enough says, it just makes it a little more cosmetic, but ultimately not that important
@@ -403,11 +403,11 @@ namespace Galmenix.AppearanceOffsets
 
                 Instance.originalOffsets = Instance.Players[0].OffsetStruct;
 
-                BoneAdjuster.OnOffsetsChanged.AddListener((UnityAction)(() =>
+                BoneAdjuster.OnOffsetsChanged.AddListener(() =>
                 {
                     if (Instance.Players.Count > 0) Instance.offsetProfile.SaveOffsets(Instance.Players[0].OffsetStruct);
                     if (!GalmenixNetworkManager._current._soloMode) SoftDependencies.CodeYapper.SendPing();
-                }));
+                });
             }
         }
 
