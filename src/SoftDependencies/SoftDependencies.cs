@@ -87,7 +87,7 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
                         p._steamID == header.SenderID.ToString()) // Needed to ensure compatibility with other mods using CodeTalker
                     {
                         // Find player in current offset list, update if present, otherwise add new offset
-                        PlayerOffsets pOffsets = Mod.Instance.Players.Find((PlayerOffsets o) => o.player == p);
+                        PlayerOffsets pOffsets = Mod.Instance.Players.Find(o => o.player == p);
 
                         if (pOffsets != null)
                         {
@@ -100,12 +100,12 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
                             Mod.Instance.Players.Add(pOffsets);
                         }
 
-                        Player _p = Mod.Instance.waitForPing.Find((Player pl) => pl == p); // if no wait data on player, it is null, meaning it doesnt need to send info
+                        Player waitingPlayer = Mod.Instance.waitForPing.Find(pl => pl == p); // if no wait data on player, it is null, meaning it doesnt need to send info
 
-                        if (_p != null) // to reduce traffic, if not needed to send data back
+                        if (waitingPlayer != null) // to reduce traffic, if not needed to send data back
                         {
                             Mod.Instance.StartCoroutine(Mod.SendPlayerData(Player._mainPlayer)); // if local player never sent data to sender, it will respond here
-                            Mod.Instance.waitForPing.Remove(_p);
+                            Mod.Instance.waitForPing.Remove(waitingPlayer);
                         }
 
                         break;
@@ -155,9 +155,7 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
 
         public override byte[] Serialize()
         {
-            byte[] res = System.Text.Encoding.ASCII.GetBytes(sData);
-
-            return res;
+            return System.Text.Encoding.ASCII.GetBytes(sData);
         }
 
         /// <summary>
@@ -185,9 +183,9 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
         {
             this.Payload = data;
 
-            BodyOffsetStruct res = HelperFunctions.DefaultOffsetStruct();
-            int result = System.Runtime.InteropServices.Marshal.SizeOf(res);
-            if (data == null || data.Length < result)
+            BodyOffsetStruct oStruct = HelperFunctions.DefaultOffsetStruct();
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(oStruct);
+            if (data == null || data.Length < size)
             {
                 return;
             }
@@ -195,35 +193,35 @@ namespace Galmenix.AppearanceOffsets.SoftDependencies
             System.IntPtr intPtr = System.IntPtr.Zero;
             try
             {
-                intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(result);
-                System.Runtime.InteropServices.Marshal.Copy(data, 0, intPtr, result);
-                res = (BodyOffsetStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(intPtr, res.GetType());
+                intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
+                System.Runtime.InteropServices.Marshal.Copy(data, 0, intPtr, size);
+                oStruct = (BodyOffsetStruct)System.Runtime.InteropServices.Marshal.PtrToStructure(intPtr, oStruct.GetType());
             }
             finally
             {
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
             }
 
-            this.oData = res;
+            this.oData = oStruct;
         }
 
         public override byte[] Serialize()
         {
-            int result = System.Runtime.InteropServices.Marshal.SizeOf(oData);
-            byte[] res = new byte[result];
+            int size = System.Runtime.InteropServices.Marshal.SizeOf(oData);
+            byte[] data = new byte[size];
             System.IntPtr intPtr = System.IntPtr.Zero;
             try
             {
-                intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(result);
+                intPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
                 System.Runtime.InteropServices.Marshal.StructureToPtr(oData, intPtr, fDeleteOld: true);
-                System.Runtime.InteropServices.Marshal.Copy(intPtr, res, 0, result);
+                System.Runtime.InteropServices.Marshal.Copy(intPtr, data, 0, size);
             }
             finally
             {
                 System.Runtime.InteropServices.Marshal.FreeHGlobal(intPtr);
             }
 
-            return res;
+            return data;
         }
 
         /// <summary>
