@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using HarmonyLib;
 using BepInEx;
 using BepInEx.Bootstrap;
